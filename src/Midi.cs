@@ -377,6 +377,14 @@ namespace Bleep_o_tron
 
             if (parent.PianoKeyboard == null)
                 return;
+
+            // Lights the played key on the piano window; a note-on with velocity 0 clears it.
+            if (status == MidiEventType.NoteOn && (byte)(e.Event as NoteOnEvent).Velocity != 0)
+                parent.Dispatcher.BeginInvoke(DispatcherPriority.Normal, pianoKeyPressed_delegate, (int)(e.Event as NoteOnEvent).NoteNumber);
+            else if (status == MidiEventType.NoteOn)
+                parent.Dispatcher.BeginInvoke(DispatcherPriority.Normal, pianoKeyReleased_delegate, (int)(e.Event as NoteOnEvent).NoteNumber);
+            else if (status == MidiEventType.NoteOff)
+                parent.Dispatcher.BeginInvoke(DispatcherPriority.Normal, pianoKeyReleased_delegate, (int)(e.Event as NoteOffEvent).NoteNumber);
         }
 
         private static void OnEventSent(object sender, MidiEventSentEventArgs e)
