@@ -2539,7 +2539,7 @@ namespace Bleep_o_tron
 
         /// <summary>
         /// Returns No when nothing has changed, so callers go ahead. Only Cancel should stop them.
-        /// Yes saves first.
+        /// Yes saves first, and gives Cancel when the save is cancelled or fails.
         /// </summary>
         public MessageBoxResult TestDirty()
         {
@@ -2555,7 +2555,14 @@ namespace Bleep_o_tron
                                          MessageBoxImage.Warning);
 
                 if (result == MessageBoxResult.Yes)
+                {
                     SavePatch();
+
+                    // a save that did not happen leaves the patch dirty
+
+                    if (dirty)
+                        result = MessageBoxResult.Cancel;
+                }
             }
 
             return result;

@@ -370,9 +370,11 @@ namespace Bleep_o_tron
 			} catch ( KeyNotFoundException ) {
 			}
 			
-			// Cleared for any key released, so releasing one key lets a still-held other key
-			// retrigger on its repeat.
-			lastKey = null;
+			// Cleared only when the last pressed key is released, so a still-held other key's
+			// repeat does not send a second note-on.
+			if ( lastKey == e.Key ) {
+				lastKey = null;
+			}
 
 			e.Handled = true;
 		} // Window_KeyUp()
